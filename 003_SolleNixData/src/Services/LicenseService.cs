@@ -46,7 +46,7 @@ public class LicenseService : ILicenseService
         IsPremium = Current != null && Current.IsValid;
     }
 
-    public async Task<(bool Success, string? Error)> ActivateAsync(string email, string key)
+    public async Task<(bool ok, string? error)> ActivateAsync(string email, string key)
     {
         // Blank input is rejected before any call to the verification client.
         if (string.IsNullOrWhiteSpace(email) || string.IsNullOrWhiteSpace(key))

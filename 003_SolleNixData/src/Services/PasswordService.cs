@@ -6,7 +6,8 @@ namespace SolleNix.Data.Services;
 
 /// <summary>
 /// Keeps credential passwords encrypted in the context and database, and hands callers entities
-/// whose passwords are plaintext again after each read or write.
+/// whose passwords are plaintext again after each read or write; a decrypted entity is never left
+/// tracked.
 /// </summary>
 public class PasswordService : IPasswordService
 {
@@ -25,6 +26,7 @@ public class PasswordService : IPasswordService
     public async Task<List<PasswordEntry>> GetAllAsync()
     {
          List<PasswordEntry> list = await _db.PasswordEntries
+            .AsNoTracking()
             .Include(x => x.Credentials)
             .OrderByDescending(x => x.Id)
             .ToListAsync();
@@ -37,6 +39,7 @@ public class PasswordService : IPasswordService
     public async Task<PasswordEntry?> GetByIdAsync(int id)
     {
         PasswordEntry? q = await _db.PasswordEntries
+            .AsNoTracking()
             .Include(x => x.Credentials)
             .FirstOrDefaultAsync(x => x.Id == id);
         if (q != null) DecryptEntry(q);
@@ -49,8 +52,7 @@ public class PasswordService : IPasswordService
         EncryptEntry(entity);
         _db.PasswordEntries.Add(entity);
         await _db.SaveChangesAsync();
-        // The tracked entity now holds plaintext, so a later SaveChanges on this context without
-        // re-encrypting would store plaintext passwords.
+        _db.ChangeTracker.Clear();
         DecryptEntry(entity); // zpět pro ViewModel
         return entity;
     }
@@ -64,6 +66,7 @@ public class PasswordService : IPasswordService
         EncryptEntry(entity);
         _db.PasswordEntries.Update(entity);
         await _db.SaveChangesAsync();
+        _db.ChangeTracker.Clear();
         DecryptEntry(entity); // zpět pro ViewModel
     }
     
@@ -149,6 +152,7 @@ public class PasswordService : IPasswordService
         // entry.
         string q = query.ToLower();
         List<PasswordEntry> list = await _db.PasswordEntries
+            .AsNoTracking()
             .Include(x => x.Credentials)
             .Where(x => x.Nazev.ToLower().Contains(q)
                      || x.Kategorie.ToLower().Contains(q)
@@ -170,9 +174,7 @@ public class PasswordService : IPasswordService
         
         _db.PasswordCredentials.Add(credential);
         await _db.SaveChangesAsync();
-        
-        // Restores plaintext on the returned object; the instance stays tracked, so saving it
-        // again without encrypting would write plaintext.
+        _db.ChangeTracker.Clear();
         DecryptCredential(credential); // zpět pro ViewModel
         return credential;
     }
@@ -184,6 +186,7 @@ public class PasswordService : IPasswordService
         EncryptCredential(credential);
         _db.PasswordCredentials.Update(credential);
         await _db.SaveChangesAsync();
+        _db.ChangeTracker.Clear();
 
         DecryptCredential(credential); // zpět pro ViewModel
     }

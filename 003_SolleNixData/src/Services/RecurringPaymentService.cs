@@ -6,7 +6,7 @@ namespace SolleNix.Data.Services;
 
 /// <summary>
 /// Stores the payment password encrypted and returns entities with it decrypted after each read or
-/// write.
+/// write; a decrypted entity is never left tracked.
 /// </summary>
 public class RecurringPaymentService : IRecurringPaymentService
 {
@@ -27,6 +27,7 @@ public class RecurringPaymentService : IRecurringPaymentService
         // False sorts before true, so payments with a date come first in ascending order and
         // undated ones last, newest id first among equal dates.
         List<RecurringPayment> list = await _db.RecurringPayments
+            .AsNoTracking()
             .OrderBy(x => x.DatumPlatby == null)
             .ThenBy(x => x.DatumPlatby)
             .ThenByDescending(x => x.Id)
@@ -37,7 +38,7 @@ public class RecurringPaymentService : IRecurringPaymentService
 
     public async Task<RecurringPayment?> GetByIdAsync(int id)
     {
-        RecurringPayment? e = await _db.RecurringPayments.FindAsync(id);
+        RecurringPayment? e = await _db.RecurringPayments.AsNoTracking().FirstOrDefaultAsync(x => x.Id == id);
         if (e != null) DecryptEntity(e);
         return e;
     }
@@ -48,8 +49,7 @@ public class RecurringPaymentService : IRecurringPaymentService
         EncryptEntity(entity);
         _db.RecurringPayments.Add(entity);
         await _db.SaveChangesAsync();
-        // The tracked entity now holds plaintext; a later SaveChanges on this context would write
-        // it unencrypted.
+        _db.ChangeTracker.Clear();
         DecryptEntity(entity);
         return entity;
     }
@@ -105,6 +105,7 @@ public class RecurringPaymentService : IRecurringPaymentService
         // Login and tags are searched, but the password is not, since it is stored encrypted.
         string q = query.ToLower();
         List<RecurringPayment> list = await _db.RecurringPayments
+            .AsNoTracking()
             .Where(x => x.Nazev.ToLower().Contains(q)
                      || x.Sluzba.ToLower().Contains(q)
                      || x.Kategorie.ToLower().Contains(q)

@@ -6,7 +6,7 @@ namespace SolleNix.Data.Services;
 
 /// <summary>
 /// Keeps the four password fields encrypted in the database and hands callers plaintext; every read
-/// and write path decrypts before returning.
+/// and write path decrypts before returning, and a decrypted entity is never left tracked.
 /// </summary>
 public class WebAccessService : IWebAccessService
 {
@@ -27,14 +27,14 @@ public class WebAccessService : IWebAccessService
     public async Task<List<WebAccess>> GetAllAsync()
     {
         // Highest Id first, which serves as newest first.
-        var list = await _db.WebAccesses.OrderByDescending(x => x.Id).ToListAsync();
+        var list = await _db.WebAccesses.AsNoTracking().OrderByDescending(x => x.Id).ToListAsync();
         list.ForEach(DecryptFields);
         return list;
     }
 
     public async Task<WebAccess?> GetByIdAsync(int id)
     {
-        var entity = await _db.WebAccesses.FindAsync(id);
+        var entity = await _db.WebAccesses.AsNoTracking().FirstOrDefaultAsync(x => x.Id == id);
         if (entity != null) DecryptFields(entity);
         return entity;
     }
@@ -45,8 +45,7 @@ public class WebAccessService : IWebAccessService
         EncryptFields(entity);
         _db.WebAccesses.Add(entity);
         await _db.SaveChangesAsync();
-        // The entity stays tracked after saving, so it is decrypted in place to give the caller
-        // plaintext; a later save through this context would store these decrypted values.
+        _db.ChangeTracker.Clear();
         DecryptFields(entity);
         return entity;
     }
@@ -88,11 +87,9 @@ public class WebAccessService : IWebAccessService
         tracked.DatumUpravy = DateTime.Now;
 
         // Encrypts the tracked copy only after all fields are copied, so plaintext from the caller
-        // is what gets encrypted; decrypting afterwards leaves the tracked instance readable like
-        // the others.
+        // is what gets encrypted.
         EncryptFields(tracked);
         await _db.SaveChangesAsync();
-        DecryptFields(tracked);
     }
 
     public async Task DeleteAsync(int id)
@@ -112,6 +109,7 @@ public class WebAccessService : IWebAccessService
     {
         var q = query.ToLower();
         var list = await _db.WebAccesses
+            .AsNoTracking()
             .Where(x => x.Web.ToLower().Contains(q)
                      || x.KlientJmeno.ToLower().Contains(q)
                      || x.Tagy.ToLower().Contains(q))
