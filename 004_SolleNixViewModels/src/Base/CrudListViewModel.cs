@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Reflection;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
@@ -50,6 +51,12 @@ public abstract partial class CrudListViewModel<TEntity> : PagedViewModelBase
 
     /// <summary>Cria um clone da entidade original para editar sem afetar o resto da tela.</summary>
     protected abstract TEntity CloneForEdit(TEntity source);
+
+    private static readonly MethodInfo MemberwiseCloneMethod =
+        typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic)!;
+
+    /// <summary>Copia membro a membro para CloneForEdit; colecoes e navegacoes continuam compartilhadas.</summary>
+    protected static T ShallowCopy<T>(T source) where T : class => (T)MemberwiseCloneMethod.Invoke(source, null)!;
 
     // ----------------------------------------------------------------
     // PagedViewModelBase lifecycle
