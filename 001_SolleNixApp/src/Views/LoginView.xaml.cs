@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using SolleNix.ViewModels;
 
@@ -30,6 +31,19 @@ public partial class LoginView : Window
         {
             await vm.LoginUserCommand.ExecuteAsync(null);
         }
+    }
+
+    // A PasswordBox cannot be bound, so its text is handed to the view model here.
+    private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+    {
+        if (DataContext is LoginViewModel vm)
+            vm.Password = ((PasswordBox)sender).Password;
+    }
+
+    private void RegPasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+    {
+        if (DataContext is LoginViewModel vm)
+            vm.RegPassword = ((PasswordBox)sender).Password;
     }
 
     private void CloseButton_Click(object sender, RoutedEventArgs e)
