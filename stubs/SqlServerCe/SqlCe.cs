@@ -11,8 +11,10 @@ public sealed class SqlCeConnection : IDisposable
 {
     internal SqliteConnection Inner { get; }
 
-    /// <summary>"Data Source=path" means the same file to both engines.</summary>
-    public SqlCeConnection(string connectionString) => Inner = new SqliteConnection(connectionString);
+    /// <summary>"Data Source=path" means the same file to both engines. Like SQL Server Compact,
+    /// it opens an existing file only and never creates one.</summary>
+    public SqlCeConnection(string connectionString) => Inner = new SqliteConnection(
+        new SqliteConnectionStringBuilder(connectionString) { Mode = SqliteOpenMode.ReadWrite }.ToString());
 
     public void Open() => Inner.Open();
 

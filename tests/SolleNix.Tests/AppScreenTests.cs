@@ -1,3 +1,4 @@
+using SolleNix.App.Services;
 using SolleNix.Core.Entities;
 using SolleNix.Core.Services;
 using SolleNix.Data.Services;
@@ -11,7 +12,7 @@ public class AppScreenTests
     {
         public string CurrentVersion => "1.2.0";
         public Task<UpdateInfo?> CheckForUpdateAsync() =>
-            Task.FromResult(remote == "" ? null : new UpdateInfo { Version = remote, Url = "http://localhost/u.zip" });
+            Task.FromResult<UpdateInfo?>(new UpdateInfo { Version = remote, Url = "http://localhost/u.zip" });
         public bool IsNewerVersion(UpdateInfo info) => Version.Parse(info.Version) > Version.Parse(CurrentVersion);
         public Task<string?> DownloadUpdateAsync(UpdateInfo info, Action<int>? progress = null)
         {
@@ -19,15 +20,6 @@ public class AppScreenTests
             progress?.Invoke(100);
             return Task.FromResult<string?>($"/tmp/SolleNix-{info.Version}.zip");
         }
-    }
-
-    private class FakeAds : IAdsService
-    {
-        public Task<AdsPayload?> GetActiveAsync() => Task.FromResult<AdsPayload?>(new AdsPayload
-        {
-            Ads = { new() { Title = "A" }, new() { Title = "B" } },
-            StripeCheckoutUrl = "https://localhost/checkout"
-        });
     }
 
     /// <summary>A licence whose premium state only the test sets.</summary>
@@ -131,11 +123,28 @@ public class AppScreenTests
         var current = new UpdateDialogViewModel(new FakeUpdates("1.2.0"));
         await current.CheckForUpdateCommand.ExecuteAsync(null);
         Assert.Equal("Máte aktuální verzi 1.2.0.", current.StatusMessage);
-        var failed = new UpdateDialogViewModel(new FakeUpdates(""));
+        // The vendor's server can't be reached here.
+        var failed = new UpdateDialogViewModel(new HttpUpdateService());
         await failed.CheckForUpdateCommand.ExecuteAsync(null);
         Assert.Equal("Kontrola aktualizací selhala.", failed.StatusMessage);
         await failed.DownloadUpdateCommand.ExecuteAsync(null);
         Assert.False(failed.IsUpdateAvailable);
+    }
+
+    [Fact]
+    public void OnlyAParsableHigherVersionIsNewer()
+    {
+        var updates = new HttpUpdateService();
+        bool Newer(string version) => updates.IsNewerVersion(new UpdateInfo { Version = version });
+        Assert.Equal((true, false, false), (Newer("999.0.0"), Newer(updates.CurrentVersion), Newer("nová")));
+    }
+
+    [Fact]
+    public void ErrorsAreLoggedWithTheException()
+    {
+        FileLogger.Error("Zálohu nelze vytvořit", new IOException("Disk je plný."));
+        Assert.Contains("ERROR Zálohu nelze vytvořit" + Environment.NewLine + "System.IO.IOException: Disk je plný.",
+            File.ReadAllText(FileLogger.LogFilePath));
     }
 
     [Fact]
@@ -161,7 +170,7 @@ public class AppScreenTests
         var notes = new SecurityNoteService(t.Context());
         var payments = new RecurringPaymentService(t.Context(), t.Crypto);
         var auth = new AuthService(t.Context());
-        var vm = new MainViewModel(license, new FakeAds(), new UpdateDialogViewModel(new FakeUpdates("")),
+        var vm = new MainViewModel(license, new HttpAdsService(), new UpdateDialogViewModel(new HttpUpdateService()),
             new DashboardViewModel(passwords, webAccess, notes, payments), new PasswordsViewModel(passwords),
             new WebAccessViewModel(webAccess), new SecurityViewModel(notes), new RecurringPaymentsViewModel(payments),
             new ToolsViewModel(), new ImportViewModel(), new UserManagementViewModel(auth),
@@ -174,7 +183,15 @@ public class AppScreenTests
         license.SetPremium(true);
         await vm.LoadAdsAsync();
         Assert.Null(vm.CurrentAd);
+        // The ads server can't be reached here, so the banners come from the cache file.
+        string cache = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SolleNix", "ads-cache.json");
+        string? before = File.Exists(cache) ? File.ReadAllText(cache) : null;
+        Directory.CreateDirectory(Path.GetDirectoryName(cache)!);
+        File.WriteAllText(cache, """{"ads":[{"title":"A"},{"title":"B"}],"stripeCheckoutUrl":"https://localhost/checkout"}""");
         license.SetPremium(false);
+        for (int i = 0; vm.CurrentAd == null && i < 200; i++) await Task.Delay(50);
+        if (before == null) File.Delete(cache); else File.WriteAllText(cache, before);
         Assert.Equal(("A", "https://localhost/checkout"), (vm.CurrentAd?.Title, vm.StripeCheckoutUrl));
         vm.RotateAd();
         Assert.Equal("B", vm.CurrentAd?.Title);

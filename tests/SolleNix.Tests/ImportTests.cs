@@ -1,4 +1,4 @@
-using System.Data.SqlServerCe;
+using Microsoft.Data.Sqlite;
 using SolleNix.App.Services;
 using SolleNix.Data.Services;
 using SolleNix.ViewModels;
@@ -11,10 +11,10 @@ public class ImportTests
     public async Task LegacyRecordsAreImportedEncryptedAndClearKeepsTheUsers()
     {
         string sdf = Path.Combine(Directory.CreateTempSubdirectory("sollenix").FullName, "hesla.sdf");
-        using (var legacy = new SqlCeConnection($"Data Source={sdf}"))
+        using (var legacy = new SqliteConnection($"Data Source={sdf}"))
         {
             legacy.Open();
-            using var create = new SqlCeCommand("""
+            using var create = new SqliteCommand("""
                 CREATE TABLE Hosting (Web, Klient, Telefon, CmsWeb, CmsJmeno, CmsHeslo, CpWeb, CpJmeno, CpHeslo,
                     FtpServer, FtpJmeno, FtpHeslo, FtpWeb, DbNazev, DbServer, DbJmeno, DbHeslo, DbAdmin, Pop, Smtp, Imap, Poznamka);
                 CREATE TABLE Hesla (Nazev, Kategorie, Web, Jmeno, Heslo, Email, Poznamka);
@@ -33,6 +33,10 @@ public class ImportTests
 
         await vm.ImportCommand.ExecuteAsync(null);
         Assert.Equal("Nejprve vyberte soubor databáze (.sdf).", vm.ErrorMessage);
+        vm.SelectedFilePath = sdf + "x";
+        await vm.ImportCommand.ExecuteAsync(null);
+        Assert.Equal("Import selhal: SQLite Error 14: 'unable to open database file'.", vm.ErrorMessage);
+        Assert.False(File.Exists(vm.SelectedFilePath));
         vm.SelectedFilePath = sdf;
         await vm.ImportCommand.ExecuteAsync(null);
         Assert.Equal(("", "Import dokončen: webové přístupy 2, hesla 2."), (vm.ErrorMessage, vm.ResultMessage));

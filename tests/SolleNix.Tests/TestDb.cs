@@ -16,11 +16,10 @@ public sealed class TestDb
     /// <summary>The path App and the backup service use for the database.</summary>
     public static readonly string MainPath = System.IO.Path.Combine(AppContext.BaseDirectory, "SolleNix.db");
 
-    static TestDb()
-    {
-        // Backups and logs go to a temporary folder instead of the user's local app data.
+    /// <summary>Backups, logs and the ads cache go to a temporary folder instead of the user's local app data.</summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void UseTemporaryDataFolder() =>
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("sollenix-data").FullName);
-    }
 
     public string Path { get; }
     public CryptoService Crypto { get; } = new();
