@@ -45,15 +45,19 @@ public class DataServiceTests
     {
         var t = new TestDb();
         var web = new WebAccessService(t.Context(), t.Crypto);
-        await web.CreateAsync(new WebAccess { Web = "firma.cz", FtpHeslo = "ftp-tajne", DbHeslo = "db-tajne" });
-        await web.CreateAsync(new WebAccess { Web = "jiny.cz", Tagy = "Eshop" });
+        var firma = await web.CreateAsync(new WebAccess { Web = "firma.cz", FtpHeslo = "ftp-tajne", DbHeslo = "db-tajne" });
+        var jiny = await web.CreateAsync(new WebAccess { Web = "jiny.cz", Tagy = "Eshop" });
+        await web.GetByIdAsync(firma.Id);
+        await web.UpdateAsync(jiny);
         var pay = new RecurringPaymentService(t.Context(), t.Crypto);
         var p = await pay.CreateAsync(new RecurringPayment { Nazev = "Hosting", Heslo = "plat-tajne" });
+        var domena = await pay.CreateAsync(new RecurringPayment { Nazev = "Doména", Heslo = "plat-druhe" });
+        await pay.GetByIdAsync(domena.Id);
         p.Heslo = "plat-nove";
         await pay.UpdateAsync(p);
 
         Assert.DoesNotContain("tajne", t.Raw("SELECT FtpHeslo || DbHeslo FROM WebAccesses"));
-        Assert.DoesNotContain("plat", t.Raw("SELECT Heslo FROM RecurringPayments"));
+        Assert.DoesNotContain("plat", t.Raw("SELECT group_concat(Heslo) FROM RecurringPayments"));
         var found = Assert.Single(await new WebAccessService(t.Context(), t.Crypto).SearchAsync("FIRMA"));
         Assert.Equal("ftp-tajne", found.FtpHeslo);
         Assert.Equal("jiny.cz", Assert.Single(await web.SearchAsync("eshop")).Web);
