@@ -31,9 +31,12 @@ public class BackupServiceTests
         var listed = Assert.Single(await backups.ListBackupsAsync());
         Assert.Equal((path, "ručnízáloha"), (listed.Path, listed.Reason));
 
+        // Yesterday's earlier backup, which the rotation after the pre-restore backup would drop.
+        File.SetLastWriteTime(path, DateTime.Today.AddDays(-1).AddHours(9));
+        File.SetLastWriteTime(await backups.CreateBackupAsync("pozdejsi"), DateTime.Today.AddDays(-1).AddHours(10));
         Assert.True(await backups.RestoreAsync(path));
         Assert.Equal("jan", t.Raw("SELECT group_concat(Login) FROM Uzivatele"));
-        Assert.Equal(["pre-restore", "ručnízáloha"], (await backups.ListBackupsAsync()).Select(b => b.Reason).Order());
+        Assert.Equal(["pozdejsi", "pre-restore", "ručnízáloha"], (await backups.ListBackupsAsync()).Select(b => b.Reason).Order());
     }
 
     [Fact]

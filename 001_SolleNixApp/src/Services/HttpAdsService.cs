@@ -24,11 +24,11 @@ public class HttpAdsService : IAdsService
         try
         {
             var json = await _http.GetStringAsync(AdsUrl);
+            var payload = JsonSerializer.Deserialize<AdsPayload>(json, _jsonOpts);
+            if (payload is null) throw new InvalidDataException("Empty ads payload");
             // Persist cache file + images
             Directory.CreateDirectory(Path.GetDirectoryName(CachePath)!);
             await File.WriteAllTextAsync(CachePath, json);
-            var payload = JsonSerializer.Deserialize<AdsPayload>(json, _jsonOpts);
-            if (payload is null) throw new InvalidDataException("Empty ads payload");
             _ = CacheImagesAsync(payload.Ads); // background image cache (fire-and-forget)
             return payload;
         }

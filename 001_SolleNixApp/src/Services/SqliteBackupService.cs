@@ -23,6 +23,8 @@ public class SqliteBackupService : IBackupService
     private const int AutoBackupIntervalHours = 24;
 
     private readonly IServiceProvider _services;
+    // The archive a restore is reading, which the rotation of its pre-restore backup must keep.
+    private string? _restoringPath;
 
     public SqliteBackupService(IServiceProvider services)
     {
@@ -112,7 +114,7 @@ public class SqliteBackupService : IBackupService
         }
 
         // This prunes after every successful backup, including pre-restore ones, keeping what
-        // BackupRetentionPolicy selects for today.
+        // BackupRetentionPolicy selects for today and the archive being restored.
         await ApplyRotationAsync(DefaultRotationKeep);
         return dest;
     }
@@ -160,7 +162,9 @@ public class SqliteBackupService : IBackupService
 
         // The current database is saved first so a restore can be undone. If this backup throws,
         // nothing is overwritten.
-        await CreateBackupAsync("pre-restore", ct);
+        _restoringPath = backupPath;
+        try { await CreateBackupAsync("pre-restore", ct); }
+        finally { _restoringPath = null; }
         // Open handles on the main file would make the copy below fail.
         await ReleaseConnectionsAsync();
 
@@ -242,6 +246,7 @@ public class SqliteBackupService : IBackupService
         var keepSet = new HashSet<string>(
             BackupRetentionPolicy.SelectKeep(backups, DateTime.Today).Select(b => b.Path),
             StringComparer.OrdinalIgnoreCase);
+        if (_restoringPath != null) keepSet.Add(_restoringPath);
 
         foreach (var b in backups)
         {
