@@ -1,4 +1,5 @@
 using SolleNix.Core.Entities;
+using SolleNix.Core.Services;
 using SolleNix.Data.Services;
 using SolleNix.ViewModels;
 using SolleNix.ViewModels.Base;
@@ -102,6 +103,34 @@ public class RecordScreenTests
         Assert.Equal("249.9", t.Raw("SELECT Castka FROM RecurringPayments"));
         Assert.DoesNotContain("plat", t.Raw("SELECT Heslo FROM RecurringPayments"));
         Assert.Equal("Alfa-plat", (await new RecurringPaymentService(t.Context(), t.Crypto).GetAllAsync()).Single().Heslo);
+    }
+
+    /// <summary>Security notes whose search answers only when the test completes that query.</summary>
+    private class GatedNotes : ISecurityNoteService
+    {
+        public readonly Dictionary<string, TaskCompletionSource<List<SecurityNote>>> Searches = new();
+        public Task<List<SecurityNote>> SearchAsync(string query) => (Searches[query] = new()).Task;
+        public Task<int> CountAsync() => Task.FromResult(2);
+        public Task<List<SecurityNote>> GetAllAsync() => throw new NotImplementedException();
+        public Task<SecurityNote?> GetByIdAsync(int id) => throw new NotImplementedException();
+        public Task<SecurityNote> CreateAsync(SecurityNote entity) => throw new NotImplementedException();
+        public Task UpdateAsync(SecurityNote entity) => throw new NotImplementedException();
+        public Task DeleteAsync(int id) => throw new NotImplementedException();
+    }
+
+    [Fact]
+    public void AnEarlierSearchAnsweredLastLeavesTheListOfTheLatest()
+    {
+        // Without a context each load goes on inline as soon as its search is answered.
+        SynchronizationContext.SetSynchronizationContext(null);
+        var notes = new GatedNotes();
+        var vm = new SecurityViewModel(notes);
+        vm.SearchText = "a";
+        vm.SearchText = "ab";
+        notes.Searches["ab"].SetResult([new SecurityNote { Nazev = "ab" }]);
+        notes.Searches["a"].SetResult([new SecurityNote { Nazev = "a" }, new SecurityNote { Nazev = "ab" }]);
+
+        Assert.Equal("ab", Assert.Single(vm.Items).Nazev);
     }
 
     [Fact]

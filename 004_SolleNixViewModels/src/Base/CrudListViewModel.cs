@@ -33,6 +33,7 @@ public abstract partial class CrudListViewModel<TEntity> : PagedViewModelBase
     [ObservableProperty] private TEntity? _editItem;
 
     private List<TEntity> _filteredItems = new();
+    private int _loadVersion;
 
     // ----------------------------------------------------------------
     // Subclass contract
@@ -69,6 +70,7 @@ public abstract partial class CrudListViewModel<TEntity> : PagedViewModelBase
     /// <summary>Carrega TODOS os dados em memoria e aplica paginacao na UI.</summary>
     protected async Task LoadDataAsync()
     {
+        int version = ++_loadVersion;
         IsLoading = true;
         try
         {
@@ -80,6 +82,8 @@ public abstract partial class CrudListViewModel<TEntity> : PagedViewModelBase
                 all = await GetAllAsync();
             else
                 all = await SearchAsync(SearchText);
+            // A newer load started while this one waited, so these results are stale.
+            if (version != _loadVersion) return;
 
             _filteredItems = all;
             // Every load, including those after save, delete or a search change, returns to the
@@ -116,7 +120,7 @@ public abstract partial class CrudListViewModel<TEntity> : PagedViewModelBase
 
     /// <summary>
     /// Every text change starts a reload without awaiting it. LoadDataAsync catches its own errors,
-    /// so none are lost by discarding the task.
+    /// so none are lost by discarding the task, and only the latest reload fills the list.
     /// </summary>
     partial void OnSearchTextChanged(string value) => _ = LoadDataAsync();
 
